@@ -16,10 +16,7 @@ WriteLine($"StartGame: scene {SceneManager.GetActiveScene().name}");
 var ball = Scenes.NextBall();
 WriteLine($"{ball.ballColor} ball at {ball.transform.position}, marker at {Scenes.Markers().Last().transform.position}");
 var bucket = GameObject.FindGameObjectWithTag(ball.ballColor + "Bucket");
-Input.mousePosition = Camera.main.WorldToScreenPoint(bucket.transform.position);
-bucket.SendMessage("OnMouseDown");
-Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(ball.transform.position.x, 0.78f, 0));
-bucket.SendMessage("OnMouseDrag");
+Scenes.Drag(bucket, new Vector3(ball.transform.position.x, 0.78f, 0));
 bucket.SendMessage("OnMouseUp");
 ball.gameObject.SendMessage("OnTriggerEnter", bucket.GetComponent<Collider>());
 WriteLine($"{bucket.tag} dragged to {bucket.transform.position} catches it: score {game.score}");
@@ -109,6 +106,15 @@ public static class Scenes {
       Engine.Step(0.1f);
     Engine.Step(0);
     return Balls().Except(before).First();
+  }
+
+  // Grabs the bucket off its centre and drags it to stand at the given point.
+  public static void Drag( GameObject bucket, Vector3 to ) {
+    var grab = new Vector3(10, 20, 0);
+    Input.mousePosition = Camera.main.WorldToScreenPoint(bucket.transform.position) + grab;
+    bucket.SendMessage("OnMouseDown");
+    Input.mousePosition = Camera.main.WorldToScreenPoint(to) + grab;
+    bucket.SendMessage("OnMouseDrag");
   }
 
   public static void Escape() {

@@ -15,14 +15,6 @@ public class GameTests {
 
   static GameObject Tagged( string tag ) => GameObject.FindGameObjectWithTag(tag);
 
-  static void Drag( GameObject bucket, Vector3 to ) {
-    var grab = new Vector3(10, 20, 0);
-    Input.mousePosition = Camera.main.WorldToScreenPoint(bucket.transform.position) + grab;
-    bucket.SendMessage("OnMouseDown");
-    Input.mousePosition = Camera.main.WorldToScreenPoint(to) + grab;
-    bucket.SendMessage("OnMouseDrag");
-  }
-
   [Fact]
   public void MenuExitsAndStarts() {
     SceneManager.LoadScene(0);
@@ -91,7 +83,7 @@ public class GameTests {
     Scenes.Escape();
     Assert.Equal((true, 0f, true), (game.isPause, Time.timeScale, Scenes.pauseScreen.activeSelf));
     Engine.Step(10);
-    Drag(bucket, at + new Vector3(1, 1, 0));
+    Scenes.Drag(bucket, at + new Vector3(1, 1, 0));
     Assert.Equal((0, at), (Scenes.Balls().Count(), bucket.transform.position));
     Scenes.Escape();
     Assert.Equal((false, 1f, false), (game.isPause, Time.timeScale, Scenes.pauseScreen.activeSelf));
@@ -106,7 +98,7 @@ public class GameTests {
     var bucket = Tagged("RedBucket");
     var body = bucket.GetComponent<Rigidbody>();
     var to = bucket.transform.position + new Vector3(1, 2, 3);
-    Drag(bucket, to);
+    Scenes.Drag(bucket, to);
     var at = bucket.transform.position;
     Assert.Equal(to.x, at.x, 3);
     Assert.Equal(to.y, at.y, 3);
