@@ -50,7 +50,7 @@ public class Bucket: MonoBehaviour {
   }
 
   private void OnMouseUp() {
-    if (!GameManager.Instance.isGameOver && !GameManager.Instance.isPause) {
+    if (currentlyHoldingBucket == this.gameObject) {
       // Clearing velocity on release stops drag momentum from throwing the bucket.
       currentlyHoldingBucket.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
       currentlyHoldingBucket = null;
