@@ -6,7 +6,7 @@ public class Bucket: MonoBehaviour {
     Red,
     Green
   };
-  private Vector3 mousePosition;
+  private Vector3 grabOffset;
 
   private float posZ;
   /// <summary>
@@ -34,7 +34,7 @@ public class Bucket: MonoBehaviour {
   private void OnMouseDown() {
     if (!GameManager.Instance.isGameOver && !GameManager.Instance.isPause) {
       // Keeps the grab offset so the bucket does not jump to centre on the cursor.
-      mousePosition = Input.mousePosition - GetMousePosition();
+      grabOffset = Input.mousePosition - GetMousePosition();
       currentlyHoldingBucket = this.gameObject;
       // Gravity is off while held so the bucket follows the cursor instead of falling away.
       rb.useGravity = false;
@@ -43,7 +43,7 @@ public class Bucket: MonoBehaviour {
 
   private void OnMouseDrag() {
     if (!GameManager.Instance.isGameOver && !GameManager.Instance.isPause) {
-      Vector3 currentScreen = Camera.main.ScreenToWorldPoint(Input.mousePosition - mousePosition);
+      Vector3 currentScreen = Camera.main.ScreenToWorldPoint(Input.mousePosition - grabOffset);
       // Depth is pinned to the starting z so dragging only moves the bucket in x and y.
       transform.position = new Vector3(currentScreen.x, currentScreen.y, posZ);
     }
