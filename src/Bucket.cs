@@ -27,14 +27,14 @@ public class Bucket: MonoBehaviour {
   /// Returns the bucket's screen position, not the cursor's; the drag offset is measured against
   /// it.
   /// </summary>
-  private Vector3 GetMousePosition() {
+  private Vector3 GetScreenPosition() {
     return Camera.main.WorldToScreenPoint(transform.position);
   }
 
   private void OnMouseDown() {
     if (!GameManager.Instance.isGameOver && !GameManager.Instance.isPause) {
       // Keeps the grab offset so the bucket does not jump to centre on the cursor.
-      grabOffset = Input.mousePosition - GetMousePosition();
+      grabOffset = Input.mousePosition - GetScreenPosition();
       currentlyHoldingBucket = this.gameObject;
       // Gravity is off while held so the bucket follows the cursor instead of falling away.
       rb.useGravity = false;
