@@ -43,9 +43,9 @@ public class Bucket: MonoBehaviour {
 
   private void OnMouseDrag() {
     if (!GameManager.Instance.isGameOver && !GameManager.Instance.isPause) {
-      Vector3 currentScreen = Camera.main.ScreenToWorldPoint(Input.mousePosition - grabOffset);
+      Vector3 worldPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition - grabOffset);
       // Depth is pinned to the starting z so dragging only moves the bucket in x and y.
-      transform.position = new Vector3(currentScreen.x, currentScreen.y, posZ);
+      transform.position = new Vector3(worldPosition.x, worldPosition.y, posZ);
     }
   }
 
